@@ -15,6 +15,12 @@ namespace FormatFinder
     /// </summary>
     public class EodConvertor
     {
+        // Code pages 1251 and 866, read by the content checks, are not built into .NET.
+        static EodConvertor()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         /// <summary>
         /// Получить имя формата
         /// </summary>
@@ -44,12 +50,9 @@ namespace FormatFinder
             if (!string.IsNullOrEmpty(potocolCode)
                 && !string.IsNullOrEmpty(convertCommand)
                 && potocolCode == "PROTOCOLS_EOD_CAR_PLAT_IN"
-                && (convertCommand.StartsWith("convert_nach_ks_u") || convertCommand.StartsWith("AdmNachIn17_01")
-                && (Extension == ".XLSX" || Extension == ".XLS" || Extension == ".XLSM")))
+                && (convertCommand.StartsWith("convert_nach_ks_u") || convertCommand.StartsWith("AdmNachIn17_01"))
+                && (Extension == ".XLSX" || Extension == ".XLS" || Extension == ".XLSM"))
             {
-                // Because of how && and || group in the condition above, the extension test only
-                // applies to the AdmNachIn17_01 command. A convert_nach_ks_u command matches with
-                // any extension.
                 dep = "KS";
                 name = "CHARGE201411";
                 marker = "";
@@ -172,13 +175,13 @@ namespace FormatFinder
             {
                 // Catch-all for Excel files. Anything without "ФКП" and not starting with
                 // "ВЗЫСКАННЫЕ" ends here, so the later Excel rules only ever see those two kinds
-                // of names. The "ФКП" and "журнал" tests are case-sensitive, while the other
-                // keywords are compared in lower case.
+                // of names. The "ФКП" test is case-sensitive, while the keywords are compared in
+                // lower case.
                 if (!Path.GetFileNameWithoutExtension(path).Contains("ФКП") &&
                     !Path.GetFileNameWithoutExtension(path).ToUpper().StartsWith("ВЗЫСКАННЫЕ"))
                 {
                     dep = "KS";
-                    name = Path.GetFileNameWithoutExtension(path).Contains("журнал")
+                    name = Path.GetFileNameWithoutExtension(path).ToLower().Contains("журнал")
                            || Path.GetFileNameWithoutExtension(path).ToLower().Contains("книга")
                            || Path.GetFileNameWithoutExtension(path).ToLower().Contains("уголовные")
                            || Path.GetFileNameWithoutExtension(path).ToLower().Contains("адм.практика")
@@ -214,9 +217,7 @@ namespace FormatFinder
                     return;
                 }
             }
-            // A .XLSM starting with "ВЗЫСКАННЫЕ" is not matched here. It goes on to the
-            // text-reading steps below.
-            if (Extension == ".XLSX" || Extension == ".XLS")
+            if (Extension == ".XLSX" || Extension == ".XLS" || Extension == ".XLSM")
             {
                 if (Path.GetFileNameWithoutExtension(path).ToUpper().StartsWith("ВЗЫСКАННЫЕ"))
                 {
@@ -670,9 +671,8 @@ namespace FormatFinder
 
                 DateTime dt;
                 // A first line that begins with a parseable 10-character date, for example
-                // "31.08.2016 ...", and is not followed by "#" or ";" returns the defaults. A line
-                // exactly 10 characters long throws on Substring(10, 1).
-                if (sword[0].Length >= 10 && DateTime.TryParse(sword[0].Substring(0, 10), out dt) && sword[0].Substring(10, 1) != "#" && sword[0].Substring(10, 1) != ";")
+                // "31.08.2016 ...", and is not followed by "#" or ";" returns the defaults.
+                if (sword[0].Length > 10 && DateTime.TryParse(sword[0].Substring(0, 10), out dt) && sword[0].Substring(10, 1) != "#" && sword[0].Substring(10, 1) != ";")
                 {
                     return;
                 }
