@@ -320,12 +320,15 @@ namespace FormatFinder
 
             // The same file is read three times, as Windows-1251, as DOS 866 and as UTF-8, because
             // different sources use different code pages. Each later header check picks the
-            // decoding its format uses. Below this point an empty file has no line 0, and sword[0]
-            // throws IndexOutOfRangeException. Checks on sword[1] to sword[5] need that many lines
-            // too.
+            // decoding its format uses. An empty file is read as one blank line, so every check
+            // below has a line 0. Checks on sword[1] to sword[5] test that the file has those lines.
             string[] sword = File.ReadAllLines(path, Encoding.GetEncoding(1251));
             string[] dosword = File.ReadAllLines(path, Encoding.GetEncoding(866));
             string[] utf8word = File.ReadAllLines(path, Encoding.UTF8);
+            if (sword.Length == 0)
+            {
+                sword = dosword = utf8word = new[] { "" };
+            }
             if (sword[0].StartsWith("#%"))
             {
                 return;
@@ -344,8 +347,8 @@ namespace FormatFinder
                     case "2011.01":
                         {
                             // Version 2011.01 is CHARGE only when the second line is an "N|"
-                            // record. Otherwise the defaults are kept.
-                            if (sword[1].StartsWith("N|"))
+                            // record. Otherwise, or with no second line, the defaults are kept.
+                            if (sword.Length > 1 && sword[1].StartsWith("N|"))
                             {
                                 dep = "KS";
                                 name = "CHARGE";
@@ -412,7 +415,7 @@ namespace FormatFinder
                     return;
                 }
                 if (sword[0].StartsWith("Номер разрешения;Дата выдачи  дата начала действия;")
-                    || sword[1].Contains("Отчет о сборах, штрафах и платежах"))
+                    || (sword.Length > 1 && sword[1].Contains("Отчет о сборах, штрафах и платежах")))
                 {
                     dep = "KS";
                     name = "CHARGE201301";
@@ -465,10 +468,9 @@ namespace FormatFinder
             }
 
             int fileVersion1;
-            // The numeric-extension test runs before the six "#" checks, so files with fewer than
-            // six lines only reach sword[n] when the extension is a number. Extension is non-empty
-            // here because the empty case returned earlier.
-            if (int.TryParse(Extension.Substring(1, Extension.Length - 1), out fileVersion1) && sword[0].StartsWith("#")
+            // Needs a numeric extension and six lines that all start with "#". Extension is
+            // non-empty here because the empty case returned earlier.
+            if (int.TryParse(Extension.Substring(1, Extension.Length - 1), out fileVersion1) && sword.Length > 5 && sword[0].StartsWith("#")
                      && sword[1].StartsWith("#")
                      && sword[2].StartsWith("#")
                      && sword[3].StartsWith("#")
@@ -570,7 +572,7 @@ namespace FormatFinder
                     marker = "";
                     return;
                 }
-                if (sword[0].StartsWith("#FILESUM") && sword[1].StartsWith("#TYPE") && sword[2].StartsWith("#SERVICE") && sword[3].StartsWith("#NOTE"))
+                if (sword.Length > 3 && sword[0].StartsWith("#FILESUM") && sword[1].StartsWith("#TYPE") && sword[2].StartsWith("#SERVICE") && sword[3].StartsWith("#NOTE"))
                 {
                     if (Path.GetFileName(path).StartsWith("POSTN"))
                     {
@@ -614,7 +616,7 @@ namespace FormatFinder
                     return;
                 }
 
-                if (sword[1].Trim().StartsWith("Лицевой счет;Адрес;Сумма;Дата;Назначение платежа") || sword[1].Trim().Split(';').Length == 6)
+                if (sword.Length > 1 && (sword[1].Trim().StartsWith("Лицевой счет;Адрес;Сумма;Дата;Назначение платежа") || sword[1].Trim().Split(';').Length == 6))
                 {
                     dep = "KS";
                     name = "PD4";
@@ -647,9 +649,7 @@ namespace FormatFinder
                     marker = "";
                     return;
                 }
-                // Throws on an empty first line, since ToCharArray(0, 1) needs at least one
-                // character.
-                if (sword[0].ToCharArray(0, 1)[0] == '\t')
+                if (sword[0].StartsWith('\t'))
                 {
                     dep = "KS";
                     name = "CHARGE201411";
@@ -699,8 +699,7 @@ namespace FormatFinder
             }
             if (Extension == ".FKP")
             {
-                // Throws on an empty first line because of Substring(0, 1).
-                if (sword[0].Substring(0, 1) == "#")
+                if (sword[0].StartsWith('#'))
                 {
                     dep = "KS";
                     name = "PD4";

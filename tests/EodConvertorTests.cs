@@ -110,6 +110,15 @@ namespace FormatFinder.Tests
         [InlineData("x.fkp", "#1", 1251, "KS PD4 ")]
         [InlineData("x.001", "#1\n#2\n#3\n#4\n#5\n#6", 1251, "KS PD4 ")]
         [InlineData("x.001", "1;2;3;4;5;6;7;8;9", 1251, "KS PD4 ")]
+        // Files with fewer lines than a rule looks at, or a blank first line, fall through.
+        [InlineData("x.dat", "", 1251, "KS CHARGE201411 ")]
+        [InlineData("x.txt", "\nx", 1251, "KS PD4 ")]
+        [InlineData("x.txt", "one line", 1251, "KS PD4 ")]
+        [InlineData("x.txt", "#FILESUM", 1251, "KS PD4 ")]
+        [InlineData("k.txt", "KS|2011.01|1", 1251, "KS CHARGE201411 ")]
+        [InlineData("x.csv", "a;b", 1251, "KS CHARGE201411 ")]
+        [InlineData("x.001", "#1\n#2", 1251, "KS CHARGE201411 ")]
+        [InlineData("x.fkp", "\n#1", 1251, "KS CHARGE201411 ")]
         public void ContentRulesReadTheirCodePage(string fileName, string text, int codePage, string expected)
         {
             Assert.Equal(expected, FormatOfFile(fileName, text, codePage));
