@@ -321,19 +321,19 @@ namespace FormatFinder
             // The same file is read three times, as Windows-1251, as DOS 866 and as UTF-8, because
             // different sources use different code pages. Each later header check picks the
             // decoding its format uses. An empty file is read as one blank line, so every check
-            // below has a line 0. Checks on sword[1] to sword[5] test that the file has those lines.
-            string[] sword = File.ReadAllLines(path, Encoding.GetEncoding(1251));
-            string[] dosword = File.ReadAllLines(path, Encoding.GetEncoding(866));
-            string[] utf8word = File.ReadAllLines(path, Encoding.UTF8);
-            if (sword.Length == 0)
+            // below has a line 0. Checks on lines[1] to lines[5] test that the file has those lines.
+            string[] lines = File.ReadAllLines(path, Encoding.GetEncoding(1251));
+            string[] dosLines = File.ReadAllLines(path, Encoding.GetEncoding(866));
+            string[] utf8Lines = File.ReadAllLines(path, Encoding.UTF8);
+            if (lines.Length == 0)
             {
-                sword = dosword = utf8word = new[] { "" };
+                lines = dosLines = utf8Lines = new[] { "" };
             }
-            if (sword[0].StartsWith("#%"))
+            if (lines[0].StartsWith("#%"))
             {
                 return;
             }
-            if (sword[0].StartsWith("KS|"))
+            if (lines[0].StartsWith("KS|"))
             {
                 //быстросозданный формат
                 if (Extension == ".SPR")
@@ -342,13 +342,13 @@ namespace FormatFinder
                 }
                 // The version token after "KS|" chooses the format. A first line of only "KS|"
                 // with no second field throws on [1]. Unknown versions keep the defaults.
-                switch (sword[0].Split('|')[1])
+                switch (lines[0].Split('|')[1])
                 {
                     case "2011.01":
                         {
                             // Version 2011.01 is CHARGE only when the second line is an "N|"
                             // record. Otherwise, or with no second line, the defaults are kept.
-                            if (sword.Length > 1 && sword[1].StartsWith("N|"))
+                            if (lines.Length > 1 && lines[1].StartsWith("N|"))
                             {
                                 dep = "KS";
                                 name = "CHARGE";
@@ -396,7 +396,7 @@ namespace FormatFinder
                  || Path.GetFileName(path).ToUpper().StartsWith("SERVICES_")
                  || Path.GetFileName(path).ToUpper().StartsWith("ALL_")))
             {
-                if (sword[0].StartsWith("#"))
+                if (lines[0].StartsWith("#"))
                 {
                     dep = "KS";
                     name = "CHARGE201301";
@@ -406,7 +406,7 @@ namespace FormatFinder
             }
             if (Extension.ToUpper() == ".CSV")
             {
-                if (sword[0].StartsWith("Идентификатор дела;ФИО;Дата рождения;Гражданство;Категория лица;"
+                if (lines[0].StartsWith("Идентификатор дела;ФИО;Дата рождения;Гражданство;Категория лица;"
                                         + "Адрес регистрации;Место составления;Номер протокола;"))
                 {
                     dep = "KS";
@@ -414,22 +414,22 @@ namespace FormatFinder
                     marker = "";
                     return;
                 }
-                if (sword[0].StartsWith("Номер разрешения;Дата выдачи  дата начала действия;")
-                    || (sword.Length > 1 && sword[1].Contains("Отчет о сборах, штрафах и платежах")))
+                if (lines[0].StartsWith("Номер разрешения;Дата выдачи  дата начала действия;")
+                    || (lines.Length > 1 && lines[1].Contains("Отчет о сборах, штрафах и платежах")))
                 {
                     dep = "KS";
                     name = "CHARGE201301";
                     marker = "";
                     return;
                 }
-                if (sword[0].StartsWith("Дата приёма и рег №"))
+                if (lines[0].StartsWith("Дата приёма и рег №"))
                 {
                     dep = "KS";
                     name = "CHARGE201411";
                     marker = "";
                     return;
                 }
-                if (sword[0].StartsWith("ATTEST [Свидетельства об аттестации]"))
+                if (lines[0].StartsWith("ATTEST [Свидетельства об аттестации]"))
                 {
                     dep = "KS";
                     name = "CHARGE";
@@ -438,8 +438,8 @@ namespace FormatFinder
                 }
                 // Any first line with exactly 5 semicolon fields, meaning 4 separators, is treated
                 // as PD4. This can catch unrelated CSV headers.
-                if (sword[0].StartsWith("Банк;Отделение банка;Номер мерчанта") || sword[0].Contains("Строки ПРДС и распоряжения о перечислении ДС") ||
-                    sword[0].Split(';').Length == 5
+                if (lines[0].StartsWith("Банк;Отделение банка;Номер мерчанта") || lines[0].Contains("Строки ПРДС и распоряжения о перечислении ДС") ||
+                    lines[0].Split(';').Length == 5
                     )
                 {
                     dep = "KS";
@@ -447,7 +447,7 @@ namespace FormatFinder
                     marker = "";
                     return;
                 }
-                if (sword[0].StartsWith("ОГРН;ИНН;КПП;Наименование организации;Расчетный счет;Наименование банка;"
+                if (lines[0].StartsWith("ОГРН;ИНН;КПП;Наименование организации;Расчетный счет;Наименование банка;"
                     + "Корреспондентский счет;БИК банка;ИНН банка;КПП банка;"))
                 {
                     dep = "GKH";
@@ -458,7 +458,7 @@ namespace FormatFinder
                 // This check reads the UTF-8 decoding because the header is tab-separated and
                 // matched in that encoding.
                 if (Path.GetFileName(path).ToUpper().StartsWith("ШТРАФЫ ЗА") &&
-                    utf8word[0].StartsWith("Фамилия\tИмя\tОтчество\tНаименование Юр.лица\tСтатья нарушения\tДата принятия решения\tСумма штрафа\t№ постановления"))
+                    utf8Lines[0].StartsWith("Фамилия\tИмя\tОтчество\tНаименование Юр.лица\tСтатья нарушения\tДата принятия решения\tСумма штрафа\t№ постановления"))
                 {
                     dep = "KS";
                     name = "CHARGE201411";
@@ -470,12 +470,12 @@ namespace FormatFinder
             int fileVersion1;
             // Needs a numeric extension and six lines that all start with "#". Extension is
             // non-empty here because the empty case returned earlier.
-            if (int.TryParse(Extension.Substring(1, Extension.Length - 1), out fileVersion1) && sword.Length > 5 && sword[0].StartsWith("#")
-                     && sword[1].StartsWith("#")
-                     && sword[2].StartsWith("#")
-                     && sword[3].StartsWith("#")
-                     && sword[4].StartsWith("#")
-                     && sword[5].StartsWith("#")
+            if (int.TryParse(Extension.Substring(1, Extension.Length - 1), out fileVersion1) && lines.Length > 5 && lines[0].StartsWith("#")
+                     && lines[1].StartsWith("#")
+                     && lines[2].StartsWith("#")
+                     && lines[3].StartsWith("#")
+                     && lines[4].StartsWith("#")
+                     && lines[5].StartsWith("#")
                      )
             {
                 dep = "KS";
@@ -497,15 +497,15 @@ namespace FormatFinder
             {
                 // These known foreign text formats return with the defaults instead of falling to
                 // the PD4 catch-all at the end of the .TXT block.
-                if (sword[0].StartsWith("<?xml"))
+                if (lines[0].StartsWith("<?xml"))
                 {
                     return;
                 }
-                if (sword[0].StartsWith("ИдФайл:") && Path.GetFileName(path).ToUpper().StartsWith("TAX"))
+                if (lines[0].StartsWith("ИдФайл:") && Path.GetFileName(path).ToUpper().StartsWith("TAX"))
                 {
                     return;
                 }
-                if (sword[0].StartsWith("1CClientBankExchange"))
+                if (lines[0].StartsWith("1CClientBankExchange"))
                 {
                     return;
                 }
@@ -517,7 +517,7 @@ namespace FormatFinder
                     return;
                 }
                 if (Path.GetFileName(path).ToUpper().StartsWith("ШТРАФЫ ЗА") &&
-                    utf8word[0].StartsWith("Фамилия\tИмя\tОтчество\tНаименование Юр.лица\tСтатья нарушения\tДата принятия решения\tСумма штрафа\t№ постановления"))
+                    utf8Lines[0].StartsWith("Фамилия\tИмя\tОтчество\tНаименование Юр.лица\tСтатья нарушения\tДата принятия решения\tСумма штрафа\t№ постановления"))
                 {
                     dep = "KS";
                     name = "CHARGE201411";
@@ -538,7 +538,7 @@ namespace FormatFinder
                     marker = "";
                     return;
                 }
-                if (sword[0].StartsWith("L|Legenda|") || (sword[0].StartsWith("N") && sword[0].Split('|').Length == 12))
+                if (lines[0].StartsWith("L|Legenda|") || (lines[0].StartsWith("N") && lines[0].Split('|').Length == 12))
                 {
                     dep = "KS";
                     name = "CHARGE";
@@ -547,7 +547,7 @@ namespace FormatFinder
                 }
                 // This header is matched in the 866 decoding, so files from DOS sources are
                 // recognised.
-                if (dosword[0].StartsWith("КОД ПОДРАЗДЕЛЕНИЯ;НОМЕР УД;ФИО;ДАТА РОЖДЕНИЯ;УИП;КОД СТАТЬИ;СУММА ШТРАФА;"
+                if (dosLines[0].StartsWith("КОД ПОДРАЗДЕЛЕНИЯ;НОМЕР УД;ФИО;ДАТА РОЖДЕНИЯ;УИП;КОД СТАТЬИ;СУММА ШТРАФА;"
                     + "ПРИМЕЧАНИЕ;ФЕД.СУД;МИР.СУД;ДАТА ВСТУПЛЕНИЯ ПРИГОВОРА В СИЛУ"))
                 {
                     dep = "KS";
@@ -557,7 +557,7 @@ namespace FormatFinder
                 }
                 // Must stay after the "L|Legenda|" test above. Otherwise legend files would become
                 // PD4 instead of CHARGE.
-                if (sword[0].StartsWith("L|"))
+                if (lines[0].StartsWith("L|"))
                 {
                     dep = "KS";
                     name = "PD4";
@@ -565,14 +565,14 @@ namespace FormatFinder
                     return;
                 }
                 // Looks at the last line, a trailer, instead of the header.
-                if (sword[sword.Length - 1].StartsWith("Номер платежного поручения") && sword[sword.Length - 1].Contains("дата платежного поручения"))
+                if (lines[lines.Length - 1].StartsWith("Номер платежного поручения") && lines[lines.Length - 1].Contains("дата платежного поручения"))
                 {
                     dep = "KS";
                     name = "PD4";
                     marker = "";
                     return;
                 }
-                if (sword.Length > 3 && sword[0].StartsWith("#FILESUM") && sword[1].StartsWith("#TYPE") && sword[2].StartsWith("#SERVICE") && sword[3].StartsWith("#NOTE"))
+                if (lines.Length > 3 && lines[0].StartsWith("#FILESUM") && lines[1].StartsWith("#TYPE") && lines[2].StartsWith("#SERVICE") && lines[3].StartsWith("#NOTE"))
                 {
                     if (Path.GetFileName(path).StartsWith("POSTN"))
                     {
@@ -586,29 +586,29 @@ namespace FormatFinder
                     marker = "";
                     return;
                 }
-                if (sword[0].Contains("КБК") && sword[0].Contains("ОКТМО") && sword[0].Contains("Сумма") && sword[0].Contains("ВИД УСЛУГИ")
-                    && sword[0].Contains("№ удост.") && sword[0].Contains("дата выдачи") && sword[0].Contains("Ф.И.О."))
+                if (lines[0].Contains("КБК") && lines[0].Contains("ОКТМО") && lines[0].Contains("Сумма") && lines[0].Contains("ВИД УСЛУГИ")
+                    && lines[0].Contains("№ удост.") && lines[0].Contains("дата выдачи") && lines[0].Contains("Ф.И.О."))
                 {
                     dep = "KS";
                     name = "CHARGE201301";
                     marker = "";
                     return;
                 }
-                if (sword[0].StartsWith("Фамилия\tИмя\tОтчество\tГород\tУлица\tДом\tк\tкв") || sword[0].Contains("Вид наказания - ШТРАФЫ  (форма 6)"))
+                if (lines[0].StartsWith("Фамилия\tИмя\tОтчество\tГород\tУлица\tДом\tк\tкв") || lines[0].Contains("Вид наказания - ШТРАФЫ  (форма 6)"))
                 {
                     dep = "KS";
                     name = "CHARGE201301";
                     marker = "";
                     return;
                 }
-                if (sword[0].Trim() == "ОАО АКБ \"БАШКОМСНАББАНК\"" || sword[0].Trim() == "Башкирский РФ ОАО Россельхозбанк" || sword[0].Trim() == "ООО  'ПромТрансБанк'" || sword[0].Trim() == "БАШКОМСНАББАНК (ПАО)")
+                if (lines[0].Trim() == "ОАО АКБ \"БАШКОМСНАББАНК\"" || lines[0].Trim() == "Башкирский РФ ОАО Россельхозбанк" || lines[0].Trim() == "ООО  'ПромТрансБанк'" || lines[0].Trim() == "БАШКОМСНАББАНК (ПАО)")
                 {
                     dep = "KS";
                     name = "PD4";
                     marker = "";
                     return;
                 }
-                if (sword[0].StartsWith("Результат поискового запроса"))
+                if (lines[0].StartsWith("Результат поискового запроса"))
                 {
                     dep = "KS";
                     name = "CHARGE";
@@ -616,7 +616,7 @@ namespace FormatFinder
                     return;
                 }
 
-                if (sword.Length > 1 && (sword[1].Trim().StartsWith("Лицевой счет;Адрес;Сумма;Дата;Назначение платежа") || sword[1].Trim().Split(';').Length == 6))
+                if (lines.Length > 1 && (lines[1].Trim().StartsWith("Лицевой счет;Адрес;Сумма;Дата;Назначение платежа") || lines[1].Trim().Split(';').Length == 6))
                 {
                     dep = "KS";
                     name = "PD4";
@@ -626,7 +626,7 @@ namespace FormatFinder
 
                 // IndexOf > 0 together with the leading "#" means the marker text must come after
                 // the first character.
-                if (sword[0].IndexOf("Номер реестра") > 0 && sword[0].Substring(0, 1) == "#")
+                if (lines[0].IndexOf("Номер реестра") > 0 && lines[0].Substring(0, 1) == "#")
                 {
                     dep = "KS";
                     name = "PD4";
@@ -634,7 +634,7 @@ namespace FormatFinder
                     return;
                 }
 
-                if (sword[0].IndexOf("Плательщик:") > 0 && sword[0].Substring(0, 1) == "~")
+                if (lines[0].IndexOf("Плательщик:") > 0 && lines[0].Substring(0, 1) == "~")
                 {
                     dep = "KS";
                     name = "PD4";
@@ -642,21 +642,21 @@ namespace FormatFinder
                     return;
                 }
 
-                if (Path.GetFileName(path).ToUpper().StartsWith("PAY") && sword[0].StartsWith("/1="))
+                if (Path.GetFileName(path).ToUpper().StartsWith("PAY") && lines[0].StartsWith("/1="))
                 {
                     dep = "KS";
                     name = "CHARGE";
                     marker = "";
                     return;
                 }
-                if (sword[0].StartsWith('\t'))
+                if (lines[0].StartsWith('\t'))
                 {
                     dep = "KS";
                     name = "CHARGE201411";
                     marker = "";
                     return;
                 }
-                if (sword[0].StartsWith("SBRF3:KPP"))
+                if (lines[0].StartsWith("SBRF3:KPP"))
                 {
                     dep = "KS";
                     name = "PD4";
@@ -664,7 +664,7 @@ namespace FormatFinder
                     return;
                 }
 
-                if (sword[0].StartsWith("</ED"))
+                if (lines[0].StartsWith("</ED"))
                 {
                     return;
                 }
@@ -672,7 +672,7 @@ namespace FormatFinder
                 DateTime dt;
                 // A first line that begins with a parseable 10-character date, for example
                 // "31.08.2016 ...", and is not followed by "#" or ";" returns the defaults.
-                if (sword[0].Length > 10 && DateTime.TryParse(sword[0].Substring(0, 10), out dt) && sword[0].Substring(10, 1) != "#" && sword[0].Substring(10, 1) != ";")
+                if (lines[0].Length > 10 && DateTime.TryParse(lines[0].Substring(0, 10), out dt) && lines[0].Substring(10, 1) != "#" && lines[0].Substring(10, 1) != ";")
                 {
                     return;
                 }
@@ -689,7 +689,7 @@ namespace FormatFinder
             //1024823940-166001001-1603-40101-20170504-6.RC0
             if (Extension.StartsWith(".RC"))
             {
-                if (sword[0].IndexOf("Номер реестра") > 0 && sword[0].Substring(0, 1) == "#")
+                if (lines[0].IndexOf("Номер реестра") > 0 && lines[0].Substring(0, 1) == "#")
                 {
                     dep = "KS";
                     name = "PD4";
@@ -699,7 +699,7 @@ namespace FormatFinder
             }
             if (Extension == ".FKP")
             {
-                if (sword[0].StartsWith('#'))
+                if (lines[0].StartsWith('#'))
                 {
                     dep = "KS";
                     name = "PD4";
@@ -713,9 +713,9 @@ namespace FormatFinder
             {
                 // Reuses fileVersion only as a TryParse target. Header lines with 9 or 10
                 // semicolon fields count as payment rows, unless the file is XML.
-                if (sword[0].Split(';').Length == 10 || sword[0].Split(';').Length == 9) //085347752FKS0070005263_12_2015.DBF
+                if (lines[0].Split(';').Length == 10 || lines[0].Split(';').Length == 9) //085347752FKS0070005263_12_2015.DBF
                 {
-                    if (!sword[0].StartsWith("<?xml version="))
+                    if (!lines[0].StartsWith("<?xml version="))
                     {
                         dep = "KS";
                         name = "PD4";
