@@ -268,10 +268,9 @@ namespace FormatFinder
                     return;
                 }
             }
-            int fileVersion;
             // A name starting with "A" plus a purely numeric extension, for example "A123.001",
-            // counts as CHARGE. fileVersion is only used as the TryParse target.
-            if ((Path.GetFileName(path).ToUpper().StartsWith("A") && int.TryParse(Path.GetExtension(path).Replace(".", string.Empty), out fileVersion))
+            // counts as CHARGE.
+            if ((Path.GetFileName(path).ToUpper().StartsWith("A") && int.TryParse(Path.GetExtension(path).Replace(".", string.Empty), out _))
                 || (Path.GetFileName(path).ToUpper().StartsWith("ADMPR")
                 || Path.GetFileName(path).ToUpper().Contains("VODFEO")
                 || Path.GetFileName(path).ToUpper().Contains("REGFEO")
@@ -467,10 +466,9 @@ namespace FormatFinder
                 }
             }
 
-            int fileVersion1;
             // Needs a numeric extension and six lines that all start with "#". Extension is
             // non-empty here because the empty case returned earlier.
-            if (int.TryParse(Extension.Substring(1, Extension.Length - 1), out fileVersion1) && lines.Length > 5 && lines[0].StartsWith("#")
+            if (int.TryParse(Extension.Substring(1, Extension.Length - 1), out _) && lines.Length > 5 && lines[0].StartsWith("#")
                      && lines[1].StartsWith("#")
                      && lines[2].StartsWith("#")
                      && lines[3].StartsWith("#")
@@ -669,10 +667,9 @@ namespace FormatFinder
                     return;
                 }
 
-                DateTime dt;
                 // A first line that begins with a parseable 10-character date, for example
                 // "31.08.2016 ...", and is not followed by "#" or ";" returns the defaults.
-                if (lines[0].Length > 10 && DateTime.TryParse(lines[0].Substring(0, 10), out dt) && lines[0].Substring(10, 1) != "#" && lines[0].Substring(10, 1) != ";")
+                if (lines[0].Length > 10 && DateTime.TryParse(lines[0].Substring(0, 10), out _) && lines[0].Substring(10, 1) != "#" && lines[0].Substring(10, 1) != ";")
                 {
                     return;
                 }
@@ -709,10 +706,10 @@ namespace FormatFinder
             }
 
             // 085347927FKS0024476416  012016.DBF
-            if (int.TryParse(Path.GetExtension(path).Replace(".", string.Empty), out fileVersion))
+            if (int.TryParse(Path.GetExtension(path).Replace(".", string.Empty), out _))
             {
-                // Reuses fileVersion only as a TryParse target. Header lines with 9 or 10
-                // semicolon fields count as payment rows, unless the file is XML.
+                // Header lines with 9 or 10 semicolon fields count as payment rows, unless the
+                // file is XML.
                 if (lines[0].Split(';').Length == 10 || lines[0].Split(';').Length == 9) //085347752FKS0070005263_12_2015.DBF
                 {
                     if (!lines[0].StartsWith("<?xml version="))
