@@ -63,14 +63,14 @@ namespace FormatFinder
             // the name and content checks.
             if (potocolCode == "PROTOCOLS_EOD_ADMPR_DELO_IN")
             {
-                if (Extension?.ToLower() == ".xml")
+                if (Extension.ToLower() == ".xml")
                 {
                     dep = "KS";
                     name = "ADMPR_DELO_MS";
                     marker = "";
                     return;
                 }
-                else if (Extension?.ToLower() == ".ani")
+                else if (Extension.ToLower() == ".ani")
                 {
                     dep = "KS";
                     name = "ADMPR_DELO";
@@ -109,7 +109,7 @@ namespace FormatFinder
             fileName = fileName.ToLower();
             
             //формат платежей КС-БА по лицевым счетам
-            if (Extension.ToUpper() == ".DBF" && !Path.GetFileNameWithoutExtension(path).ToLower().Contains("bnkseek") &&
+            if (Extension == ".DBF" && !Path.GetFileNameWithoutExtension(path).ToLower().Contains("bnkseek") &&
                 !Regex.IsMatch(fileName, @"^\d{4}_\d{2}[on].dbf", RegexOptions.IgnoreCase))
             {
                 dep = "KS";
@@ -238,7 +238,7 @@ namespace FormatFinder
                 marker = "";
                 return;
             }
-            if (Extension.ToUpper() == ".VZR")
+            if (Extension == ".VZR")
             {
                 dep = "KS";
                 name = "PD4";
@@ -257,7 +257,7 @@ namespace FormatFinder
                 marker = "";
                 return;
             }
-            if (Extension.ToUpper().StartsWith(".Y"))
+            if (Extension.StartsWith(".Y"))
             {
                 if (Path.GetFileNameWithoutExtension(path).Contains("7705401340") || Path.GetFileNameWithoutExtension(path).StartsWith("907095017") ||
                     Path.GetFileNameWithoutExtension(path).StartsWith("2901181892") || Path.GetFileNameWithoutExtension(path).StartsWith("2906001504"))
@@ -274,14 +274,14 @@ namespace FormatFinder
                 || (Path.GetFileName(path).ToUpper().StartsWith("ADMPR")
                 || Path.GetFileName(path).ToUpper().Contains("VODFEO")
                 || Path.GetFileName(path).ToUpper().Contains("REGFEO")
-                || Extension.ToUpper() == ".ZPR"))
+                || Extension == ".ZPR"))
             {
                 dep = "KS";
                 name = "CHARGE";
                 marker = "";
                 return;
             }
-            if (Extension.ToUpper() == ".XML")
+            if (Extension == ".XML")
             {
                 if (Path.GetFileName(path).ToUpper().StartsWith("FINES_")
                    || Path.GetFileName(path).ToUpper().StartsWith("SERVICES_")
@@ -294,7 +294,7 @@ namespace FormatFinder
                     return;
                 }
             }
-            if (Extension.ToUpper() == ".XML" && Path.GetFileName(path).ToUpper().StartsWith("DELO_") &&
+            if (Extension == ".XML" && Path.GetFileName(path).ToUpper().StartsWith("DELO_") &&
                 Path.GetFileName(path).ToUpper().Contains("UCHASTOK"))
             {
                 dep = "KS";
@@ -302,7 +302,7 @@ namespace FormatFinder
                 marker = "";
                 return;
             }
-            if (Extension.ToUpper() == ".XML")
+            if (Extension == ".XML")
             {
                 // Loads the whole XML document. A malformed file throws here instead of falling
                 // through. The root local name, for example "CHARGE201301", is used directly as
@@ -403,7 +403,7 @@ namespace FormatFinder
                     return;
                 }
             }
-            if (Extension.ToUpper() == ".CSV")
+            if (Extension == ".CSV")
             {
                 if (lines[0].StartsWith("Идентификатор дела;ФИО;Дата рождения;Гражданство;Категория лица;"
                                         + "Адрес регистрации;Место составления;Номер протокола;"))
