@@ -339,8 +339,8 @@ namespace FormatFinder
                 {
                     return;
                 }
-                // The version token after "KS|" chooses the format. A first line of only "KS|"
-                // with no second field throws on [1]. Unknown versions keep the defaults.
+                // The version token after "KS|" chooses the format. Unknown or empty versions,
+                // as in a first line of only "KS|", keep the defaults.
                 switch (lines[0].Split('|')[1])
                 {
                     case "2011.01":
